@@ -50,7 +50,7 @@ public static class Host
         return go;
     }
 
-    // The item loader builds the chamber and its saved values, then adds Cloner.
+    // The item loader: the chamber, its saved values, then Cloner.
     public static Cloner SpawnChamber(Vector3 at, bool isUnstable)
     {
         GameObject root = Make("Clone Chamber", null, at);

@@ -205,7 +205,10 @@ namespace CloneMachine
                     cloneObject.transform.position = endReference.TransformPoint(localPos);
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                MelonLogger.Error(e.ToString());
+            }
         }
 
         public GameObject GetNewObject(GameObject go)

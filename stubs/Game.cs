@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class SceneLoader
 {
-    // True while a scene loads; the host sets it.
+    // Set by the host while a scene loads.
     public static bool loading;
 }
 
@@ -50,7 +50,7 @@ namespace StressLevelZero.Rig
     }
 }
 
-// Imported by the mod's files; no type of theirs is used.
+// Imported, but no type of theirs is used.
 namespace StressLevelZero.Props { class Placeholder { } }
 namespace StressLevelZero.Props.Weapons { class Placeholder { } }
 namespace StressLevelZero.AI { class Placeholder { } }

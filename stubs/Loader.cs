@@ -1,9 +1,16 @@
-// Stand-in for the mod loader: the ModThatIsNotMod pieces that the mod calls, and placeholders
-// for the MelonLoader and Unhollower namespaces that it imports.
+// Stand-in for the mod loader: the ModThatIsNotMod pieces and MelonLoader's log that the mod
+// calls, and a placeholder for the Unhollower namespace that it imports.
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace MelonLoader { class Placeholder { } }
+namespace MelonLoader
+{
+    public static class MelonLogger
+    {
+        public static void Error(string txt) => System.Console.Error.WriteLine(txt);
+    }
+}
+
 namespace UnhollowerBaseLib.Attributes { class Placeholder { } }
 namespace ModThatIsNotMod.BoneMenu { class Placeholder { } }
 
@@ -24,7 +31,7 @@ namespace ModThatIsNotMod.MonoBehaviours
 {
     public static class CustomMonoBehaviourHandler
     {
-        // The values saved with each item, by its root, as the item loader hands them over.
+        // The values saved with each item, by its root.
         public static readonly Dictionary<GameObject, Dictionary<string, object>> savedValues = new();
 
         public static void SetFieldValues(MonoBehaviour behaviour)

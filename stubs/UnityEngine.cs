@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public static GameObject Instantiate(GameObject original) => Instantiate(original, null, true);
 
-        // Both callers keep the world position, so the flag changes nothing here.
+        // Both callers keep the world position.
         public static GameObject Instantiate(GameObject original, Transform parent, bool instantiateInWorldSpace)
         {
             GameObject copy = original.Copy(parent);
@@ -50,7 +50,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component
         {
-            // Behaviours are made through the injected-type pointer constructor.
+            // Behaviours through their pointer constructor.
             object[] pointer = typeof(T).IsSubclassOf(typeof(MonoBehaviour)) ? new object[] { IntPtr.Zero } : null;
             T component = (T)Activator.CreateInstance(typeof(T), pointer);
             component.gameObject = this;
@@ -78,7 +78,7 @@ namespace UnityEngine
                 behaviour.Send(methodName);
         }
 
-        // Awake once when a behaviour is first active, then OnEnable or OnDisable as that changes.
+        // Awake once when first active, then OnEnable or OnDisable on each change.
         internal void Wake()
         {
             foreach (MonoBehaviour behaviour in GetComponentsInChildren<MonoBehaviour>(true))
@@ -136,7 +136,7 @@ namespace UnityEngine
         Transform parentTransform;
         public Vector3 localScale = Vector3.one;
 
-        // Keeps the world position, as Unity's parent setter does.
+        // Keeps the world position.
         public Transform parent
         {
             get => parentTransform;
@@ -175,7 +175,7 @@ namespace UnityEngine
 
         public MonoBehaviour(IntPtr pointer) { }
 
-        // Calls the named method if the behaviour has one; its parameters, if any, get null.
+        // Calls the named method, if any, with null arguments.
         internal void Send(string methodName)
         {
             MethodInfo method = GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

@@ -3,7 +3,7 @@ using CloneMachine;
 using UnityEngine;
 using Xunit;
 
-// One class, so the tests, which share the scene, run one at a time.
+// One class, so the tests that share the scene run in turn.
 public class JobTests
 {
     static GameObject Box() => Host.Item("Box", null, Vector3.zero);
@@ -55,6 +55,11 @@ public class JobTests
         Assert.Equal((Manager.cloneName + "(Clone)", chamber.endFloor.position), (copies[2].name, copies[2].transform.position));
         Assert.False(Manager.playerReference.activeInHierarchy);
         Assert.True(chamber.zap.isPlaying && chamber.boom.isPlaying && !chamber.eldritch.isPlaying);
+        var errors = new System.IO.StringWriter();
+        System.Console.SetError(errors);
+        chamber.endFloor = null;
+        Host.Press(chamber);
+        Assert.Contains("NullReferenceException", errors.ToString());
     }
 
     [Fact]
