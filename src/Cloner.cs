@@ -187,9 +187,9 @@ namespace CloneMachine
                 GameObject cloneObject = GetNewObject(go);
                 // Toggling active reruns enable callbacks so the copy initialises like a fresh
                 // spawn.
-                cloneObject.gameObject.SetActive(false);
-                cloneObject.gameObject.SetActive(true);
-                cloneObject.gameObject.BroadcastMessage("OnSpawn");
+                cloneObject.SetActive(false);
+                cloneObject.SetActive(true);
+                cloneObject.BroadcastMessage("OnSpawn");
                 // Also matches copies whose names contain the rig name, such as Unity's "(Clone)"
                 // suffix.
                 if (cloneObject.name.Contains("[RigManager (Default Brett)]"))

@@ -45,7 +45,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeInHierarchy => active && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
 
         public T AddComponent<T>() where T : Component
